@@ -28,7 +28,7 @@ namespace SmartDownload
         private readonly string START_ERROR_MESSAGE = "更新程序不能直接启动!";
         private readonly string LINE_SPLIT = "\r\n";
         private readonly string DIR_CURRENT = @".\";
-        private readonly string FOLDER_SPLIT = @"\";
+        private readonly string FOLDER_SPLIT = Path.DirectorySeparatorChar.ToString();
 
         private readonly string PROCESS_DOWNLOAD = "正在更新（请勿关闭本程序）......";
         private readonly string PROCESS_DOWNLOAD_LOG = "正在更新（请耐心等待）......";
