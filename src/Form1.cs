@@ -154,6 +154,7 @@ namespace SmartDownload
 			this.Text = string.Format("{0}更新程序", this._name);
 			this.lblNote.Text = string.Format("更新时请勿启动本目录下的{0}主程序!", this._name);
 			this.llblWeb.Text = string.Format("官网地址 {0}", this._web);
+			this.CreateHandle();
 			this.Upgrade();
 		}
 
@@ -418,9 +419,10 @@ namespace SmartDownload
 			}
 			try
 			{
-				FileStream fileStream = new FileStream(this.FILENAME, FileMode.Create, FileAccess.Write);
-				fileStream.Write(webClient.OutputContentBytes, 0, webClient.OutputContentBytes.Length);
-				fileStream.Close();
+				using (FileStream fileStream = new FileStream(this.FILENAME, FileMode.Create, FileAccess.Write))
+				{
+					fileStream.Write(webClient.OutputContentBytes, 0, webClient.OutputContentBytes.Length);
+				}
 			}
 			catch
 			{

@@ -101,6 +101,8 @@ namespace SmartDownload
             lblNote.Text = string.Format(NOTE, _name);
             llblWeb.Text = string.Format(WEB, _web);
 
+            // 先创建窗口句柄，更新线程才能通过Invoke访问控件
+            CreateHandle();
             Upgrade();
         }
 
@@ -469,9 +471,10 @@ namespace SmartDownload
             #region 保存zip文件
             try
             {
-                FileStream stream = new FileStream(FILENAME, FileMode.Append, FileAccess.Write);
-                stream.Write(wc.OutputContentBytes, 0, wc.OutputContentBytes.Length);
-                stream.Close();
+                using (FileStream stream = new FileStream(FILENAME, FileMode.Create, FileAccess.Write))
+                {
+                    stream.Write(wc.OutputContentBytes, 0, wc.OutputContentBytes.Length);
+                }
             }
             catch
             {

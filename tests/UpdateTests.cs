@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -94,6 +95,8 @@ namespace SmartDownload.Tests
         {
             for (int i = 0; i < 200 && !condition(); i++)
             {
+                // 窗体在测试线程上创建，更新线程的Invoke要靠这里处理
+                Application.DoEvents();
                 Thread.Sleep(100);
             }
             return condition();
@@ -128,12 +131,17 @@ namespace SmartDownload.Tests
                 { "sub/readme.txt", Encoding.UTF8.GetBytes("new") }
             });
 
-            // 权重使最后一个下载点（404）先试，回到第一个下载点成功
-            FormDownload form = Update("0", _mirror + "good.zip", "1", _mirror + "missing.zip");
-            Control log = form.Controls["tbxLog"];
+            // 权重使最后一个下载点（404）先试，回到第一个下载点成功；成功后关闭会退出进程，所以作为子进程启动
+            ProcessStartInfo info = new ProcessStartInfo(typeof(FormDownload).Assembly.Location,
+                string.Join(" ", NAME, WEB, "0", _mirror + "good.zip", "1", _mirror + "missing.zip"));
+            info.UseShellExecute = false;
+            using (Process child = Process.Start(info))
+            {
+                Assert.True(child.WaitForExit(20000));
+                Assert.Equal(0, child.ExitCode);
+            }
 
-            Assert.True(WaitFor(() => form.IsDisposed && File.Exists("started")));
-            Assert.Contains("下载1点更新失败! \r\n正在下载2点更新......", log.Text);
+            Assert.True(WaitFor(() => File.Exists("started")));
             Assert.Equal(exe, File.ReadAllBytes(NAME + ".exe"));
             Assert.Equal("new", File.ReadAllText(Path.Combine("sub", "readme.txt")));
             Assert.False(File.Exists("__build.zip"));
@@ -142,9 +150,13 @@ namespace SmartDownload.Tests
         [Fact]
         public void AllMirrorsFailing()
         {
+            Thread formThread = Thread.CurrentThread;
+            bool otherThread = false;
             using (FormDownload form = Update("1", _mirror + "a.zip", "1", _mirror + "b.zip"))
             {
+                form.Controls["tbxLog"].TextChanged += delegate { otherThread |= Thread.CurrentThread != formThread; };
                 AssertFailed(form);
+                Assert.False(otherThread);
                 Assert.Contains("(404)", Show(form, "tbxLog"));
                 Assert.Empty(Directory.GetFileSystemEntries(_dir));
             }

@@ -14,4 +14,4 @@ fi
 
 dotnet build tests/SmartDownload.Tests.csproj
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-MONO_IOMAP=all xvfb-run -a mono "$runner" tests/bin/Debug/net48/SmartDownload.Tests.exe
+MONO_IOMAP=all xvfb-run -a mono "$runner" tests/bin/Debug/net48/SmartDownload.Tests.exe -noshadow

@@ -75,7 +75,7 @@ namespace SmartDownload.Framework
         /// <returns>转换的byte为空，返回null，否则返回转换后的字符串</returns>
         internal static string Byte2string(byte[] b, string textcode, int from)
         {
-            return Byte2string(b, textcode, from, b.Length - from);
+            return b == null ? null : Byte2string(b, textcode, from, b.Length - from);
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace SmartDownload.Framework
 
             for (int i = 0; i < len; i++)
             {
-                result += Convert.ToInt16(Convert.ToInt16(b[i + pos]) << (((len - i - 1) * 8)));
+                result += (short)(Convert.ToInt16(b[i + pos]) << (((len - i - 1) * 8)));
             }
             return result;
         }
@@ -496,7 +496,7 @@ namespace SmartDownload.Framework
         /// <returns>byte数组的子集</returns>
         internal static byte[] Subbyte(byte[] b, int from)
         {
-            return Subbyte(b, from, b.Length - from);
+            return b == null ? new byte[0] : Subbyte(b, from, b.Length - from);
         }
 
         /// <summary>
