@@ -145,12 +145,12 @@ namespace SmartDownload
 			this._name = args[0];
 			this._web = args[1];
 			this._startFileName = this._name + ".exe";
-			List<string> list = new List<string>();
+			List<string> urlList = new List<string>();
 			for (int i = 2; i < args.Length; i++)
 			{
-				list.Add(args[i]);
+				urlList.Add(args[i]);
 			}
-			this._downloadUrlList = list.ToArray();
+			this._downloadUrlList = urlList.ToArray();
 			this.Text = string.Format("{0}更新程序", this._name);
 			this.lblNote.Text = string.Format("更新时请勿启动本目录下的{0}主程序!", this._name);
 			this.llblWeb.Text = string.Format("官网地址 {0}", this._web);
@@ -232,13 +232,13 @@ namespace SmartDownload
 				this.FeedBackInfo("安装更新（请勿关闭本程序）......");
 				this.LogSet("安装更新......");
 				this.ProgressSet(60);
-				string text;
-				if (!this.UnZipFile(this.FILENAME, "", out text))
+				string resultDesc;
+				if (!this.UnZipFile(this.FILENAME, "", out resultDesc))
 				{
 					this.FeedBackInfo(this._name + "版本更新不成功!");
 					this.LogSet(string.Concat(new string[]
 					{
-						text,
+						resultDesc,
 						"\r\n",
 						this._name,
 						"版本更新不成功!\r\n请到官网手动下载最新版。\r\n官网地址：",
@@ -322,16 +322,16 @@ namespace SmartDownload
 						{
 							using (FileStream fileStream = File.Create(entryPath))
 							{
-								int num = 2048;
+								int size;
 								byte[] buffer = new byte[2048];
 								while (true)
 								{
-									num = zipInputStream.Read(buffer, 0, buffer.Length);
-									if (num <= 0)
+									size = zipInputStream.Read(buffer, 0, buffer.Length);
+									if (size <= 0)
 									{
 										break;
 									}
-									fileStream.Write(buffer, 0, num);
+									fileStream.Write(buffer, 0, size);
 								}
 							}
 						}
@@ -348,23 +348,23 @@ namespace SmartDownload
 
 		private bool DownloadFile()
 		{
-			string text = string.Empty;
-			int num = 0;
+			string failDetail = string.Empty;
+			int start = 0;
 			if (this._downloadUrlList.Length > 1)
 			{
 				Random random = new Random();
-				num = random.Next(0, this._downloadUrlList.Length);
+				start = random.Next(0, this._downloadUrlList.Length);
 			}
-			for (int i = num; i < this._downloadUrlList.Length + num; i++)
+			for (int i = start; i < this._downloadUrlList.Length + start; i++)
 			{
 				try
 				{
-					int num2 = i;
-					if (num2 > this._downloadUrlList.Length - 1)
+					int index = i;
+					if (index > this._downloadUrlList.Length - 1)
 					{
-						num2 = i - this._downloadUrlList.Length;
+						index = i - this._downloadUrlList.Length;
 					}
-					string url = this._downloadUrlList[num2];
+					string url = this._downloadUrlList[index];
 					if (this.DownloadFile(url))
 					{
 						this.FeedBackInfo("更新成功!");
@@ -377,24 +377,24 @@ namespace SmartDownload
 				{
 					if (this._downloadUrlList.Length > 1)
 					{
-						int num3 = i - num + 1;
-						this.LogSet("下载" + num3.ToString() + "点更新失败! ");
-						if (num3 < this._downloadUrlList.Length)
+						int downloadIndex = i - start + 1;
+						this.LogSet("下载" + downloadIndex.ToString() + "点更新失败! ");
+						if (downloadIndex < this._downloadUrlList.Length)
 						{
-							this.LogSet("正在下载" + (num3 + 1).ToString() + "点更新......");
+							this.LogSet("正在下载" + (downloadIndex + 1).ToString() + "点更新......");
 						}
 					}
 					else
 					{
 						this.LogSet("更新失败! ");
 					}
-					text = ex.Message;
+					failDetail = ex.Message;
 				}
 			}
 			this.FeedBackInfo(this._name + "版本更新不成功!");
 			this.LogSet(string.Concat(new string[]
 			{
-				text,
+				failDetail,
 				"\r\n",
 				this._name,
 				"版本更新不成功!\r\n请到官网手动下载最新版。\r\n官网地址：",
