@@ -123,7 +123,7 @@ namespace SmartDownload
             this.MaximizeBox = false;
             this.Name = "FormDownload";
             this.Text = "{0}更新程序";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormDownload_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
 

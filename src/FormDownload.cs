@@ -486,7 +486,7 @@ namespace SmartDownload
         #endregion
 
         #region 窗体退出事件
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void FormDownload_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (_thread != null)
             {
