@@ -373,8 +373,7 @@ namespace SmartDownload
         private int GetRandom(int from, int to)
         {
             Random random = new Random();
-            int randomNumber = random.Next(from, to);
-            return randomNumber;
+            return random.Next(from, to);
         }
         #endregion
 
